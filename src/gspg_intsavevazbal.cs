@@ -8,7 +8,7 @@ namespace Telvovio.Int.Server
 	/// Package: VAS.SPG_INTSAVEVAZBAL
 	/// </summary>
 	[System.Security.SecurityCritical()]
-	public class gspg_intsavevazbal : GSpgLogicGinBase, GeneratedBy.GSPGenerator470
+	public class gspg_intsavevazbal : GSpgLogicGinBase, General.GeneratedBy.GSPGenerator470
 	{
 		private GInt32 m_oa_log_por_cislo;
 		private GInt16 m_oa_com_mode;
