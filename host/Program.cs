@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Telvovio.General;
+using Telvovio.Int.Interface;
 using Telvovio.Int.Server;
+using Telvovio.Support.Database;
 
 namespace Telvovio.Int.Host
 {
@@ -20,7 +22,56 @@ namespace Telvovio.Int.Host
         Console.WriteLine(sCrcDavka);
       },
       ["KontrolaCrc"] = a => Console.WriteLine(GIntDnpCrc.KontrolaCrc(int.Parse(a[0]), int.Parse(a[1]), int.Parse(a[2]), a[3])),
+      ["IntInitval"] = a =>
+      {
+        bool bNewTransaction;
+        if (a.Length == 0) new GIntInit().IntInitval();
+        else if (a.Length == 1 && bool.TryParse(a[0], out bNewTransaction)) new GIntInit().IntInitval(bNewTransaction);
+        else if (a.Length == 1) new GIntInit().IntInitval((GString)a[0]);
+        else new GIntInit().IntInitval((GString)a[0], bool.Parse(a[1]));
+      },
+      // <idExterni> <segment> [ixsExt], or <idSubjektu> <externiId> <segment> <ixsExt>
+      ["IntGetVazba"] = a => Print(a.Length == 4
+        ? Segment(a[2], s => new GIntddav().IntGetVazba(a[0], bool.Parse(a[1]), s, a[3]), s => new GIntddav().IntGetVazba(a[0], bool.Parse(a[1]), s, a[3]))
+        : Segment(a[1], s => new GIntddav().IntGetVazba(a[0], s, Arg(a, 2)), s => new GIntddav().IntGetVazba(a[0], s, Arg(a, 2)))),
+      ["IntTryGetVazba"] = a => Print(a.Length == 4
+        ? Segment(a[2], s => new GIntddav().IntTryGetVazba(a[0], bool.Parse(a[1]), s, a[3]), s => new GIntddav().IntTryGetVazba(a[0], bool.Parse(a[1]), s, a[3]))
+        : Segment(a[1], s => new GIntddav().IntTryGetVazba(a[0], s, Arg(a, 2)), s => new GIntddav().IntTryGetVazba(a[0], s, Arg(a, 2)))),
+      // <idInterni> <idExterni> <segment> [ixsExt]
+      ["IntNewVazba"] = a => Segment(a[2], s => { new GIntddav().IntNewVazba(a[0], a[1], s, Arg(a, 3)); return 0; }, s => { new GIntddav().IntNewVazba(a[0], a[1], s, Arg(a, 3)); return 0; }),
+      ["IntUpdateVazba"] = a => Segment(a[2], s => { new GIntddav().IntUpdateVazba(a[0], a[1], s, Arg(a, 3)); return 0; }, s => { new GIntddav().IntUpdateVazba(a[0], a[1], s, Arg(a, 3)); return 0; }),
+      ["ExistujeExterniSystem"] = a => Console.WriteLine(new GIntsext().ExistujeExterniSystem(a[0], bool.Parse(a[1]))),
+      // <lic> <ico> <ucs> <uus> <zmenu_prov>: a new request id, in a transaction that the host commits.
+      ["BucGetReqId"] = a =>
+      {
+        GDatabase oDatabase = GDatabase.ActiveDatabase;
+        try
+        {
+          oDatabase.BeginTransaction();
+          gspg_bucgetreqid oProc = new gspg_bucgetreqid(oDatabase);
+          oProc.SetInParams(a[0], a[1], a[2], a[3], a[4]);
+          oProc.Execute();
+          oDatabase.Commit();
+          Console.WriteLine(oProc.v_req_id);
+        }
+        finally
+        {
+          oDatabase.Disconnect();
+        }
+      },
     };
+
+    /// <summary>Argument na pozici, nebo null, když chybí.</summary>
+    private static GString Arg(string[] args, int index) => index < args.Length ? (GString)args[index] : null;
+
+    /// <summary>Segment podle názvu ve výčtu SegmentEnum, jinak jako řetězec segmentu.</summary>
+    private static T Segment<T>(string segment, Func<SegmentEnum, T> byEnum, Func<string, T> byString)
+    {
+      SegmentEnum eSegment;
+      return Enum.TryParse(segment, true, out eSegment) && Enum.IsDefined(typeof(SegmentEnum), eSegment) ? byEnum(eSegment) : byString(segment);
+    }
+
+    private static void Print(GString value) => Console.WriteLine(value.IsNull ? "Null" : value.Value);
 
     public static int Main(string[] args)
     {
