@@ -41,6 +41,32 @@ namespace Telvovio.Int.Host
       ["IntNewVazba"] = a => Segment(a[2], s => { new GIntddav().IntNewVazba(a[0], a[1], s, Arg(a, 3)); return 0; }, s => { new GIntddav().IntNewVazba(a[0], a[1], s, Arg(a, 3)); return 0; }),
       ["IntUpdateVazba"] = a => Segment(a[2], s => { new GIntddav().IntUpdateVazba(a[0], a[1], s, Arg(a, 3)); return 0; }, s => { new GIntddav().IntUpdateVazba(a[0], a[1], s, Arg(a, 3)); return 0; }),
       ["ExistujeExterniSystem"] = a => Console.WriteLine(new GIntsext().ExistujeExterniSystem(a[0], bool.Parse(a[1]))),
+      // ABOK: <url> <certHash> <aibUrl> <aibDomain> <aibUser> <aibPassword> <debugDir>, then the method's own.
+      ["LoadDavka"] = a =>
+      {
+        string sResult;
+        ((IGAbok)new GAbok()).LoadDavka(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], Datum(a[8]), int.Parse(a[9]), a[10], a[11], a[12], out sResult);
+        Console.WriteLine(sResult);
+      },
+      ["GetProtokol"] = a =>
+      {
+        string sStavDavky;
+        int iPocetChyb;
+        ((IGAbok)new GAbok()).GetProtokol(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], Datum(a[8]), int.Parse(a[9]), a[10], a[11], out sStavDavky, out iPocetChyb);
+        Console.WriteLine(sStavDavky);
+        Console.WriteLine(iPocetChyb);
+      },
+      ["GetVypis"] = a => ((IGAbok)new GAbok()).GetVypis(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], Datum(a[8]), a[9], a[10], a[11]),
+      // <prefix>, e.g. http://127.0.0.1:8090/aib/: serves <prefix>cnb/cnb.asmx until Enter or the end of input.
+      ["AibRelay"] = a =>
+      {
+        using (GAibRelay oRelay = new GAibRelay(a[0]))
+        {
+          oRelay.Start();
+          Console.WriteLine("AIB relay on " + a[0]);
+          if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+        }
+      },
       // <lic> <ico> <ucs> <uus> <zmenu_prov>: a new request id, in a transaction that the host commits.
       ["BucGetReqId"] = a =>
       {
@@ -70,6 +96,8 @@ namespace Telvovio.Int.Host
       SegmentEnum eSegment;
       return Enum.TryParse(segment, true, out eSegment) && Enum.IsDefined(typeof(SegmentEnum), eSegment) ? byEnum(eSegment) : byString(segment);
     }
+
+    private static DateTime Datum(string value) => DateTime.ParseExact(value, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
     private static void Print(GString value) => Console.WriteLine(value.IsNull ? "Null" : value.Value);
 
