@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using Telvovio.General;
+using Telvovio.General.ApplicationServer;
 using Telvovio.Int.Interface;
 using Telvovio.Int.Server;
 using Telvovio.Support.Database;
+using Telvovio.Support.ExtData;
 
 namespace Telvovio.Int.Host
 {
@@ -67,6 +70,21 @@ namespace Telvovio.Int.Host
           if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
       },
+      // Bank gateway: <ixsOap> <inputPath> <debugDir> <outputPath>
+      ["GetAccountStatements"] = a => new GBankGateway().GetAccountStatements(a[0], a[1], a[2], a[3]),
+      ["GetAccountBalance"] = a => new GBankGateway().GetAccountBalance(a[0], a[1], a[2], a[3]),
+      ["CreatePayBatch"] = a => new GBankGateway().CreatePayBatch(a[0], a[1], a[2], a[3]),
+      ["AuthorizePayBatch"] = a =>
+      {
+        string sBrowserUrl;
+        new GBankGateway().AuthorizePayBatch(a[0], a[1], a[2], a[3], new Uri(a[4]), out sBrowserUrl);
+        Console.WriteLine(sBrowserUrl ?? "Null");
+      },
+      ["StatusPayBatch"] = a => new GBankGateway().StatusPayBatch(a[0], a[1], a[2], a[3]),
+      ["PayCapabilities"] = a => new GBankGateway().PayCapabilities(a[0], a[1], a[2], a[3]),
+      // Inventory: <inputPath> <outputPath>
+      ["Export"] = a => new GInventarizuj().Export(a[0], a[1]),
+      ["Import"] = a => new GInventarizuj().Import(a[0], a[1]),
       // <lic> <ico> <ucs> <uus> <zmenu_prov>: a new request id, in a transaction that the host commits.
       ["BucGetReqId"] = a =>
       {
@@ -111,6 +129,9 @@ namespace Telvovio.Int.Host
       }
       try
       {
+        // The connectors that the service catalog hands to the logic: stand-ins named by the settings.
+        GServiceCatalog.Register<IGKonektorBankGateway>(new GBankGatewayStandIn(ConfigurationManager.AppSettings["BankLedger"], ConfigurationManager.AppSettings["BankData"], ConfigurationManager.AppSettings["BankAuthorizeUrl"]));
+        GServiceCatalog.Register<Telvovio.Support.ExtData.IGInventarizuj>(new GInventarizujStandIn(ConfigurationManager.AppSettings["InventoryData"]));
         string[] asArgs = new string[args.Length - 1];
         Array.Copy(args, 1, asArgs, 0, asArgs.Length);
         oCommand(asArgs);
