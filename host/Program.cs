@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using Telvovio.General;
 using Telvovio.General.ApplicationServer;
 using Telvovio.Int.Interface;
 using Telvovio.Int.Server;
 using Telvovio.Support.Database;
 using Telvovio.Support.ExtData;
+using Telvovio.Security.Service;
 
 namespace Telvovio.Int.Host
 {
@@ -85,6 +87,10 @@ namespace Telvovio.Int.Host
       // Inventory: <inputPath> <outputPath>
       ["Export"] = a => new GInventarizuj().Export(a[0], a[1]),
       ["Import"] = a => new GInventarizuj().Import(a[0], a[1]),
+      // Token library: SignMessage <in> <out>, EncryptMessage <thumbprint> <in> <out>, DecryptMessage <in> <out>
+      ["SignMessage"] = a => Token(a[0], a[1], (GDatabankingSecurity s, ref byte[] m) => s.SignMessage(ref m)),
+      ["EncryptMessage"] = a => Token(a[1], a[2], (GDatabankingSecurity s, ref byte[] m) => s.EncryptMessage(new GCertStore().GetCertByTPrintFromAllStores(a[0]), ref m)),
+      ["DecryptMessage"] = a => Token(a[0], a[1], (GDatabankingSecurity s, ref byte[] m) => s.DecryptMessage(ref m)),
       // <lic> <ico> <ucs> <uus> <zmenu_prov>: a new request id, in a transaction that the host commits.
       ["BucGetReqId"] = a =>
       {
@@ -113,6 +119,21 @@ namespace Telvovio.Int.Host
     {
       SegmentEnum eSegment;
       return Enum.TryParse(segment, true, out eSegment) && Enum.IsDefined(typeof(SegmentEnum), eSegment) ? byEnum(eSegment) : byString(segment);
+    }
+
+    private delegate void TokenJob(GDatabankingSecurity security, ref byte[] message);
+
+    /// <summary>Zpracuje soubor knihovnou tokenu: Initialize, Login, úloha, zápis, Dispose.</summary>
+    private static void Token(string inputPath, string outputPath, TokenJob job)
+    {
+      using (GDatabankingSecurity oSecurity = new GDatabankingSecurity())
+      {
+        oSecurity.Initialize();
+        oSecurity.Login();
+        byte[] abMessage = File.ReadAllBytes(inputPath);
+        job(oSecurity, ref abMessage);
+        File.WriteAllBytes(outputPath, abMessage);
+      }
     }
 
     private static DateTime Datum(string value) => DateTime.ParseExact(value, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
