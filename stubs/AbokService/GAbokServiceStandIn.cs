@@ -12,69 +12,45 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
+using Telvovio.Int.Host;
 using Telvovio.Int.Interface;
 using static Telvovio.Int.Interface.GAbokCommon;
 
 namespace Telvovio.Int.Stubs
 {
-  public class GAbokServiceStandIn : IDisposable
+  public class GAbokServiceStandIn : GSoapListener
   {
-    private readonly HttpListener m_oListener = new HttpListener();
     private readonly string m_sDataDir;
 
     /// <summary>Naslouchá na prefixu (např. http://127.0.0.1:8081/), data drží ve složce.</summary>
-    public GAbokServiceStandIn(string prefix, string dataDir)
+    public GAbokServiceStandIn(string prefix, string dataDir) : base(prefix)
     {
       m_sDataDir = Path.GetFullPath(dataDir);
-      m_oListener.Prefixes.Add(prefix);
     }
 
-    public void Start()
+    protected override void Answer(Uri url, XmlElement request, XmlWriter writer)
     {
-      m_oListener.Start();
-      m_oListener.BeginGetContext(OnRequest, null);
+      if (request == null || request.NamespaceURI != MessageNamespace)
+        throw new InvalidDataException("The request has no ABOK message in its body.");
+      object oMessage = Answer(request);
+      XmlSerializerNamespaces xsnNamespaces = new XmlSerializerNamespaces();
+      xsnNamespaces.Add("cnb", MessageNamespace);
+      new XmlSerializer(oMessage.GetType(), MessageNamespace).Serialize(writer, oMessage, xsnNamespaces);
     }
 
-    public void Dispose() => m_oListener.Close();
+    protected override string FaultCode(Exception exception) => "soap:Client";
 
-    private void OnRequest(IAsyncResult result)
+    protected override void WriteFaultDetail(XmlWriter writer, string reason)
     {
-      HttpListenerContext oContext;
-      try
-      {
-        oContext = m_oListener.EndGetContext(result);
-        m_oListener.BeginGetContext(OnRequest, null);
-      }
-      catch (Exception)
-      {
-        return; // stopped
-      }
-      byte[] abResponse;
-      try
-      {
-        XmlDocument xmlRequest = new XmlDocument();
-        xmlRequest.Load(oContext.Request.InputStream);
-        XmlNamespaceManager xnmManager = new XmlNamespaceManager(xmlRequest.NameTable);
-        xnmManager.AddNamespace("soap", SoapNamespace);
-        XmlElement xeRequest = xmlRequest.SelectSingleNode("/soap:Envelope/soap:Body/*", xnmManager) as XmlElement;
-        if (xeRequest == null || xeRequest.NamespaceURI != MessageNamespace)
-          throw new InvalidDataException("The request has no ABOK message in its body.");
-        abResponse = Envelope(Answer(xeRequest));
-        oContext.Response.StatusCode = 200;
-      }
-      catch (Exception ex)
-      {
-        abResponse = Fault(ex is XmlException ? "The request is not readable: " + ex.Message : ex.Message);
-        oContext.Response.StatusCode = 500;
-      }
-      oContext.Response.ContentType = "text/xml; charset=utf-8";
-      oContext.Response.OutputStream.Write(abResponse, 0, abResponse.Length);
-      oContext.Response.Close();
+      writer.WriteStartElement("detail");
+      writer.WriteStartElement("cnb", "chybaSluzby", MessageNamespace);
+      writer.WriteElementString("message", string.Empty, reason);
+      writer.WriteEndElement();
+      writer.WriteEndElement();
     }
 
     private object Answer(XmlElement request)
@@ -156,48 +132,6 @@ namespace Telvovio.Int.Stubs
       catch (InvalidOperationException ex)
       {
         throw new InvalidDataException("The request " + element.LocalName + " is not readable: " + (ex.InnerException ?? ex).Message);
-      }
-    }
-
-    private static byte[] Envelope(object message)
-    {
-      return Write(w =>
-      {
-        XmlSerializerNamespaces xsnNamespaces = new XmlSerializerNamespaces();
-        xsnNamespaces.Add("cnb", MessageNamespace);
-        new XmlSerializer(message.GetType(), MessageNamespace).Serialize(w, message, xsnNamespaces);
-      });
-    }
-
-    private static byte[] Fault(string reason)
-    {
-      return Write(w =>
-      {
-        w.WriteStartElement("soap", "Fault", SoapNamespace);
-        w.WriteElementString("faultcode", "soap:Client");
-        w.WriteElementString("faultstring", reason);
-        w.WriteStartElement("detail");
-        w.WriteStartElement("cnb", "chybaSluzby", MessageNamespace);
-        w.WriteElementString("message", string.Empty, reason);
-        w.WriteEndElement();
-        w.WriteEndElement();
-        w.WriteEndElement();
-      });
-    }
-
-    private static byte[] Write(Action<XmlWriter> body)
-    {
-      using (MemoryStream msData = new MemoryStream())
-      {
-        using (XmlWriter w = XmlWriter.Create(msData, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
-        {
-          w.WriteStartElement("soap", "Envelope", SoapNamespace);
-          w.WriteStartElement("soap", "Body", SoapNamespace);
-          body(w);
-          w.WriteEndElement();
-          w.WriteEndElement();
-        }
-        return msData.ToArray();
       }
     }
 
