@@ -71,13 +71,6 @@ namespace Telvovio.Int.Tests
       return sResult;
     }
 
-    private static string Chain(Exception ex)
-    {
-      StringBuilder sbChain = new StringBuilder();
-      for (; ex != null; ex = ex.InnerException) sbChain.AppendLine((ex as GException)?.ErrorCode + " " + ex.Message);
-      return sbChain.ToString();
-    }
-
     [Fact]
     public void LoadDavkaThenGetProtokolDirectAndRelayed()
     {
@@ -128,9 +121,9 @@ namespace Telvovio.Int.Tests
     public void RefusesBlankUrlMissingDebugDirAndUnknownCertificate()
     {
       string sResult;
-      Assert.Contains("23200083 ", Chain(Assert.Throws<GException>(() => m_oAbok.LoadDavka(" ", "", "", "", "", "", "", "K4", m_dDatum, 1, "", "", "", out sResult))));
-      Assert.Contains("23200084 ", Chain(Assert.Throws<GException>(() => m_oAbok.LoadDavka(m_oFixture.Url, "", "", "", "", "", FilePath("neni"), "K4", m_dDatum, 1, "", "", "", out sResult))));
-      Assert.Contains("23200105 ", Chain(Assert.Throws<GException>(() => m_oAbok.GetVypis(m_oFixture.Url, "00FF00FF", "", "", "", "", "", "K4", m_dDatum, "podrobny", FilePath("v4"), FilePath("z4")))));
+      Assert.Contains("23200083: ", Assert.Throws<GException>(() => m_oAbok.LoadDavka(" ", "", "", "", "", "", "", "K4", m_dDatum, 1, "", "", "", out sResult)).LongMessage);
+      Assert.Contains("23200084: ", Assert.Throws<GException>(() => m_oAbok.LoadDavka(m_oFixture.Url, "", "", "", "", "", FilePath("neni"), "K4", m_dDatum, 1, "", "", "", out sResult)).LongMessage);
+      Assert.Contains("23200105: ", Assert.Throws<GException>(() => m_oAbok.GetVypis(m_oFixture.Url, "00FF00FF", "", "", "", "", "", "K4", m_dDatum, "podrobny", FilePath("v4"), FilePath("z4"))).LongMessage);
     }
 
     [Fact]

@@ -76,7 +76,7 @@ namespace Telvovio.Support.Database
       m_oConnection = null;
     }
 
-    /// <summary>Příkaz v transakci vlákna; každý '?' mimo řetězce je parametr v pořadí hodnot.</summary>
+    /// <summary>Příkaz v transakci vlákna; každý '?' je parametr v pořadí hodnot.</summary>
     internal NpgsqlCommand CreateCommand(string sql, IEnumerable<IGDbType> inValues)
     {
       Connect();

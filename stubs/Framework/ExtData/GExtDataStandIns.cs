@@ -57,9 +57,11 @@ namespace Telvovio.Support.ExtData
 
     private static GExternalApiException Problem(int status, string title, string detail) => new GExternalApiException(new GExternalApiProblem { Status = status, Title = title, Detail = detail });
 
+    private GLedger Ledger() => JsonConvert.DeserializeObject<GLedger>(File.ReadAllText(m_sLedgerFile));
+
     private GLedgerAccount Account(GBankGatewayRequest request)
     {
-      GLedger oLedger = JsonConvert.DeserializeObject<GLedger>(File.ReadAllText(m_sLedgerFile));
+      GLedger oLedger = Ledger();
       string sAccount = request.Account?.BaseValueTrimmed;
       return oLedger.Accounts.FirstOrDefault(a => a.Account == sAccount) ?? throw Problem(404, "Unknown account", "Account " + sAccount + " is not in the ledger.");
     }
@@ -120,7 +122,7 @@ namespace Telvovio.Support.ExtData
 
     public GBankGatewayPayCapabilitiesResponse PayCapabilities(GBankGatewayPayCapabilitiesRequest request)
     {
-      GLedger oLedger = JsonConvert.DeserializeObject<GLedger>(File.ReadAllText(m_sLedgerFile));
+      GLedger oLedger = Ledger();
       return new GBankGatewayPayCapabilitiesResponse
       {
         Accounts = oLedger.Accounts.Select(a => a.Account).ToList(),
