@@ -656,6 +656,7 @@ namespace Telvovio.Int.Server
 
 
             // AIB Url
+            m_bUseAib = false;
             if (aibUrl != null)
             {
                 if ((aibUrl = aibUrl.Trim()) != string.Empty)
@@ -789,6 +790,7 @@ namespace Telvovio.Int.Server
                 // method name.
                 webRequest.Headers.Add("SOAPAction", UseAib ? m_casAibSoapAction : MethodName);
                 webRequest.ContentLength = requestData.Length;
+                if (HttpProxy != null) webRequest.Proxy = HttpProxy;
 
                 if (UseAib == true)
                 {

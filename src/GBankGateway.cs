@@ -66,27 +66,36 @@ namespace Telvovio.Int.Server
                 throw;
             }
             int suf = 1;
-            foreach (var stream in result.Streams)
+            try
             {
-                if (stream.ShortName != null)
+                foreach (var stream in result.Streams)
                 {
-                    // The stream's own name is used inside the folder of the current output path.
-                    // CombineInFolder throws if that name resolves outside the folder. The result
-                    // replaces outputPath, so the next stream resolves against the same folder.
-                    outputPath = CombineInFolder(Path.GetDirectoryName(outputPath), stream.ShortName);
-                }
-                else if (Path.GetFileName(outputPath) == string.Empty)
-                {
-                    outputPath = Path.Combine(Path.GetDirectoryName(outputPath), string.Format("{0}_{1}_{2}_{3}_{4}", statementRequest.Account, statementRequest.DatOd, statementRequest.DatDo, statementRequest.Format, suf++));
-                }
+                    // Each stream's file is resolved from the caller's output path, so a stream never
+                    // lands in the file of the stream before it.
+                    string filePath = outputPath;
+                    if (stream.ShortName != null)
+                    {
+                        // The stream's own name is used inside the folder of the output path.
+                        // CombineInFolder throws if that name resolves outside the folder.
+                        filePath = CombineInFolder(Path.GetDirectoryName(outputPath), stream.ShortName);
+                    }
+                    else if (Path.GetFileName(outputPath) == string.Empty)
+                    {
+                        // The account's '/' and the dates are kept out of the name's path separators.
+                        filePath = Path.Combine(Path.GetDirectoryName(outputPath) ?? string.Empty, string.Format("{0}_{1:yyyyMMdd}_{2:yyyyMMdd}_{3}_{4}", statementRequest.Account?.ToString().Replace('/', '-'), statementRequest.DatOd, statementRequest.DatDo, statementRequest.Format, suf++));
+                    }
 
-                using (var stm = stream.GetStream())
-                {
-                    GIOSupport.StreamToFile(stm, outputPath);
+                    using (var stm = stream.GetStream())
+                    {
+                        GIOSupport.StreamToFile(stm, filePath);
+                    }
                 }
             }
-            // The streams are released only after every stream has been copied to its file.
-            result.Streams.Dispose();
+            finally
+            {
+                // The streams are released after every stream has been copied, and also when one fails.
+                result.Streams.Dispose();
+            }
         }
 
         /// <summary>
@@ -104,7 +113,7 @@ namespace Telvovio.Int.Server
                 throw new InvalidDataException("Stream name points outside the output folder: " + fileName);
             // The combined path is returned as given, not as resolved. Callers therefore keep a
             // relative path if the folder was relative.
-            return Path.Combine(folder, fileName);
+            return Path.Combine(folder ?? string.Empty, fileName);
         }
 
         /// <summary>

@@ -89,10 +89,16 @@ namespace Telvovio.Int.Server
             try
             {
                 if (m_bAuthorized)
+                {
+                    m_bAuthorized = false;
                     GDatabankingSecurity.WSS_Logout(0);
+                }
 
                 if (m_bInitialized)
+                {
+                    m_bInitialized = false;
                     GDatabankingSecurity.WSS_FinalizeAPI();
+                }
             }
             catch { }
         }

@@ -88,7 +88,7 @@ namespace Telvovio.Int.Server
         }
 
         /// <summary>
-        /// Returns 1 when the recomputed line equals the stored one exactly (trimmed), 0 otherwise,
+        /// Returns 1 when the recomputed line equals the stored one (both trimmed), 0 otherwise,
         /// or a negative error. UCR has no stored line to compare, so it compares against an empty
         /// string.
         /// </summary>
@@ -122,7 +122,7 @@ namespace Telvovio.Int.Server
             }
             if (vysledek >= 0)
             {
-                vysledek = (NaformatujCrc(vypocitaneCrc, vypocitaneCrc2, typ, oddelovac, parametry) == davCRC) ? 1 : 0;
+                vysledek = (NaformatujCrc(vypocitaneCrc, vypocitaneCrc2, typ, oddelovac, parametry).Trim() == davCRC) ? 1 : 0;
             }
 
             return vysledek;
@@ -152,7 +152,7 @@ namespace Telvovio.Int.Server
             radekCRC = -1;
             try
             {
-                FileStream objFs = File.Open(soubor, FileMode.Open); //otevreni pro vypocet CRC
+                FileStream objFs = File.Open(soubor, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); //otevreni pro vypocet CRC
                 try
                 {
                     uint c;
@@ -236,7 +236,7 @@ namespace Telvovio.Int.Server
             vypocitaneCrc = 0;
             try
             {
-                FileStream objFs = File.Open(soubor, FileMode.Open); //otevreni pro vypocet CRC
+                FileStream objFs = File.Open(soubor, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); //otevreni pro vypocet CRC
                 try
                 {
                     while ((nrChary = objFs.Read(b, 0, crcBufferUcrLength)) > 0)

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml;
 using Telvovio.General;
 using Telvovio.Int.Host;
 using Telvovio.Int.Interface;
@@ -31,7 +32,7 @@ namespace Telvovio.Int.Tests
       (m_oRelay = new GAibRelay(AibUrl)).Start();
     }
 
-    private static int FreePort()
+    public static int FreePort()
     {
       TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
       oListener.Start();
@@ -86,6 +87,27 @@ namespace Telvovio.Int.Tests
       Assert.Equal(File.ReadAllText(FilePath("p.txt")), File.ReadAllText(FilePath("r.txt")));
       Assert.Equal(File.ReadAllText(FilePath("p.csv")), File.ReadAllText(FilePath("r.csv")));
       Assert.Equal(1, iChyb);
+      // A later call with a blank relay url on the same instance goes to the service directly.
+      string sDebug = Directory.CreateDirectory(FilePath("dbg1")).FullName;
+      m_oAbok.GetProtokol(m_oFixture.Url, "", " ", "", "", "", sDebug, "K1", m_dDatum, 1, FilePath("d.txt"), FilePath("d.csv"), out sStav, out iChyb);
+      Assert.DoesNotContain("invokeAbokWebService", File.ReadAllText(Directory.GetFiles(sDebug, "*.Request.xml").Single()));
+    }
+
+    [Fact]
+    public void RelaySideCallGoesThroughTheGivenProxy()
+    {
+      Load("K6", 1);
+      // Only the proxy reaches the host abok.invalid: it is a stand-in on every address of its port.
+      int iPort = GAbokFixture.FreePort();
+      using (GAbokServiceStandIn oService = new GAbokServiceStandIn("http://*:" + iPort + "/", Path.Combine(m_oFixture.Dir, "data")))
+      {
+        oService.Start();
+        XmlDocument xmlRequest = new XmlDocument();
+        xmlRequest.LoadXml("<getProtokol xmlns='" + GAbokCommon.MessageNamespace + "'><davkaId><idKlienta>K6</idKlienta><datum>2026-12-14</datum><cislo>1</cislo></davkaId></getProtokol>");
+        XmlElement xeAnswer = new GAbok().InvokeAbokWebServiceAIB("http://abok.invalid:" + iPort + "/", "", null, xmlRequest.DocumentElement, ServicePointManager.SecurityProtocol, new GHTTPProxy("http://127.0.0.1:" + iPort + "/"));
+        Assert.Equal("getProtokolResponse", xeAnswer.LocalName);
+        Assert.Contains("CHYBNA", xeAnswer.InnerText);
+      }
     }
 
     [Fact]

@@ -86,14 +86,15 @@ namespace Telvovio.Int.Tests
       Assert.Equal("Unknown batch", (string)Output("Pay.json")["Title"]);
     }
 
-    /// <summary>A gateway answering a stream whose name leaves the output folder.</summary>
-    private class GEscapingGateway : GBankGatewayStandIn, IGKonektorBankGateway
+    /// <summary>A gateway answering a one-byte stream for each short name given.</summary>
+    private class GStreamsGateway : GBankGatewayStandIn, IGKonektorBankGateway
     {
-      public GEscapingGateway() : base(null, null, null) { }
+      private readonly string[] m_asNames;
+      public GStreamsGateway(params string[] names) : base(null, null, null) { m_asNames = names; }
       GBankGatewayStatementResponse IGKonektorBankGateway.Statement(GBankGatewayStatementRequest request)
       {
         GBankGatewayStatementResponse oResponse = new GBankGatewayStatementResponse();
-        oResponse.Streams.Add(new GBankGatewayStream("../escaped.csv", new byte[1]));
+        for (int i = 0; i < m_asNames.Length; i++) oResponse.Streams.Add(new GBankGatewayStream(m_asNames[i], new[] { (byte)i }));
         return oResponse;
       }
     }
@@ -101,10 +102,20 @@ namespace Telvovio.Int.Tests
     [Fact]
     public void StreamNameOutsideTheOutputFolderIsRefused()
     {
-      GServiceCatalog.Register<IGKonektorBankGateway>(new GEscapingGateway());
+      GServiceCatalog.Register<IGKonektorBankGateway>(new GStreamsGateway("../escaped.csv"));
       string sOut = Directory.CreateDirectory(Path.Combine(m_sDir, "in")).FullName + "/";
       Assert.Throws<InvalidDataException>(() => m_oGateway.GetAccountStatements("OAP", Input(@"{""DatOd"": ""2026-12-01"", ""DatDo"": ""2026-12-02""}"), "", sOut));
       Assert.False(File.Exists(Path.Combine(m_sDir, "escaped.csv")));
+    }
+
+    [Fact]
+    public void StreamsWithoutANameGetNumberedFilesInTheOutputFolder()
+    {
+      GServiceCatalog.Register<IGKonektorBankGateway>(new GStreamsGateway(null, null));
+      string sOut = Directory.CreateDirectory(Path.Combine(m_sDir, "unnamed")).FullName + "/";
+      m_oGateway.GetAccountStatements("OAP", Input(@"{""Account"": ""1001/0100"", ""DatOd"": ""2026-12-01"", ""DatDo"": ""2026-12-03"", ""Format"": ""csv""}"), "", sOut);
+      Assert.Equal(new byte[] { 0 }, File.ReadAllBytes(sOut + "1001-0100_20261201_20261203_csv_1"));
+      Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(sOut + "1001-0100_20261201_20261203_csv_2"));
     }
 
     [Fact]

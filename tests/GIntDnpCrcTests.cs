@@ -29,6 +29,10 @@ namespace Telvovio.Int.Tests
       Assert.Equal(1, GIntDnpCrc.VypocetCrc(10, ';', 3, sFile, out sLine));
       Assert.Equal("HDR;1\r\nradek 2\r\n" + sLine + "\r\n", File.ReadAllText(sFile));
       Assert.Equal(1, GIntDnpCrc.KontrolaCrc(10, ';', 1, sFile));
+      // Fixed width, left-aligned: the padding at the line's end is not part of the comparison.
+      sFile = Davka("HDR;1\r\n");
+      GIntDnpCrc.VypocetCrc(10, ';', 2, sFile, out sLine);
+      Assert.Equal(1, GIntDnpCrc.KontrolaCrc(10, ';', 0, sFile));
     }
 
     [Fact]

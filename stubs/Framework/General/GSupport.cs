@@ -8,8 +8,11 @@ namespace Telvovio.General
   /// <summary>Značka objektů systému.</summary>
   public interface IGObject { }
 
-  /// <summary>Nastavení HTTP proxy.</summary>
-  public class GHTTPProxy { }
+  /// <summary>Nastavení HTTP proxy: adresa proxy, přes kterou jdou požadavky.</summary>
+  public class GHTTPProxy : System.Net.WebProxy
+  {
+    public GHTTPProxy(string address) : base(address) { }
+  }
 
   public static class GCommon
   {
