@@ -7,6 +7,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Web.Services;
 using System.Web.Services.Protocols;
+using NLog;
 using Telvovio.General;
 using Telvovio.General.ApplicationInterface;
 using Telvovio.General.ApplicationServer;
@@ -28,7 +29,7 @@ namespace Telvovio.Int.Server
         #endregion
 
         #region Private Fields
-        private static readonly IGLogger NLog = GLogManager.CurrentClassLogger();
+        private static readonly Logger NLog = LogManager.GetCurrentClassLogger();
 
         private AbokMethod m_eMethod;
         #endregion

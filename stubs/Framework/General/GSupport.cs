@@ -1,5 +1,5 @@
 // Stand-in of the vendor framework's general helpers (Telvovio.General): enum parsing, file and
-// stream copying, string extensions, the logger, marker interfaces and the HTTP proxy settings.
+// stream copying, string extensions, marker interfaces and the HTTP proxy settings.
 using System;
 using System.IO;
 
@@ -66,23 +66,6 @@ namespace Telvovio.General
   {
     public static string NotNullTrimmed(this string value) => (value ?? string.Empty).Trim();
     public static string ToLowerFirstLetter(this string value) => string.IsNullOrEmpty(value) ? value : char.ToLowerInvariant(value[0]) + value.Substring(1);
-  }
-
-  public interface IGLogger
-  {
-    void Trace(string message);
-    void Error(string message);
-  }
-
-  /// <summary>Záznamník: Trace jen s proměnnou prostředí TELVOVIO_TRACE, Error vždy na standardní chybový výstup.</summary>
-  public static class GLogManager
-  {
-    private class GConsoleLogger : IGLogger
-    {
-      public void Trace(string message) { if (Environment.GetEnvironmentVariable("TELVOVIO_TRACE") != null) Console.Error.WriteLine(message); }
-      public void Error(string message) => Console.Error.WriteLine(message);
-    }
-    public static IGLogger CurrentClassLogger() => new GConsoleLogger();
   }
 }
 
