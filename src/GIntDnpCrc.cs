@@ -73,7 +73,7 @@ namespace Telvovio.Int.Server
                         }
                         finally
                         {
-                            if (objFs != null) ((IDisposable)objFs).Dispose();
+                            if (objFs != null) objFs.Dispose();
                         }
                     }
                     catch
@@ -212,7 +212,7 @@ namespace Telvovio.Int.Server
                 }
                 finally
                 {
-                    if (objFs != null) ((IDisposable)objFs).Dispose();
+                    if (objFs != null) objFs.Dispose();
                 }
             }
             catch
@@ -253,7 +253,7 @@ namespace Telvovio.Int.Server
                 }
                 finally
                 {
-                    if (objFs != null) ((IDisposable)objFs).Dispose();
+                    if (objFs != null) objFs.Dispose();
                 }
             }
             catch
