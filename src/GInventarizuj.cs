@@ -18,7 +18,7 @@ namespace Telvovio.Int.Server
     {
         private static System.Reflection.Assembly ThisAssembly { get { return typeof(GInventarizuj).Assembly; } }
 
-        #region IGWorker Members
+        #region IGInventarizuj Members
 
         /// <summary>
         /// Reads a JSON export request from inputPath, passes it to the inventory service and
