@@ -264,9 +264,7 @@ namespace Telvovio.Int.Server
     /// </param>
     public GString IntGetVazba(GString idExterni, string idSegmentu, GString ixsExt, bool newTransaction)
     {
-      // The out parameter is overwritten by the called method; this initial buffer only satisfies
-      // definite assignment.
-      GString idInterni=new GString(100);
+      GString idInterni;
       GInt16 vysl=IntGetVazba(idExterni, idSegmentu, ixsExt, out idInterni, newTransaction);
       // Result 2 means no internal id is stored for this external id, and it gets its own error so
       // callers can tell a missing link from a faulty request.
@@ -401,7 +399,7 @@ namespace Telvovio.Int.Server
     /// </param>
     public GString IntTryGetVazba(GString idExterni, string idSegmentu, GString ixsExt, bool newTransaction)
     {
-      GString idInterni=new GString(100);
+      GString idInterni;
       GInt16 vysl=IntGetVazba(idExterni, idSegmentu, ixsExt, out idInterni, newTransaction);
       // Both "not found" (2) and any error code from the procedure give GString.Null, so the
       // caller cannot tell them apart; exceptions from the database call still propagate.
