@@ -117,12 +117,12 @@ namespace Telvovio.Int.Server
         {
             get
             {
-                XmlSerializerNamespaces xmlnsSerializerNamesapces = new XmlSerializerNamespaces();
+                XmlSerializerNamespaces xmlnsSerializerNamespaces = new XmlSerializerNamespaces();
                 // A new instance is built on each use, so that serializing one request cannot
                 // alter the namespaces used for another.
-                xmlnsSerializerNamesapces.Add("cnb", GAbokCommon.MessageNamespace);
+                xmlnsSerializerNamespaces.Add("cnb", GAbokCommon.MessageNamespace);
 
-                return xmlnsSerializerNamesapces;
+                return xmlnsSerializerNamespaces;
             }
         }
 
@@ -499,10 +499,10 @@ namespace Telvovio.Int.Server
                 // The expected element name is the response type name with a lowercased first
                 // letter, for example GetVypisResponse becomes "getVypisResponse". Any other
                 // element at that depth is rejected before deserializing.
-                string sContracttResponseName = MethodResponseType.Name.ToLowerFirstLetter();
-                if (xtrReader.LocalName != sContracttResponseName)
+                string sContractResponseName = MethodResponseType.Name.ToLowerFirstLetter();
+                if (xtrReader.LocalName != sContractResponseName)
                 {
-                    throw new GException(23200098, 23200025, ThisAssembly, xtrReader.LocalName, sContracttResponseName);
+                    throw new GException(23200098, 23200025, ThisAssembly, xtrReader.LocalName, sContractResponseName);
                 }
                 XmlSerializer nsDataSerializer = new XmlSerializer(MethodResponseType, GAbokCommon.MessageNamespace);
                 messageData = nsDataSerializer.Deserialize(xtrReader);
